@@ -35,6 +35,7 @@ namespace WASearchBar
         private int _currentIndex = -1;
         private readonly ObservableCollection<SearchEngineItem> _seItems = new ObservableCollection<SearchEngineItem>();
         private SearchEngineItem _selectedSE;
+        private bool _saveWhenExit;
 
         private NotifyIcon notify;
         public MainWindow()
@@ -437,6 +438,7 @@ namespace WASearchBar
             }));
             Top = _setting.Top;
             Left = _setting.Left;
+            _saveWhenExit = saveWhenExit;
         }
 
         private void Exit(object sender, RoutedEventArgs e)
@@ -445,6 +447,9 @@ namespace WASearchBar
             // area.
             if (notify != null)
                 notify.Visible = false;
+            // Defaults loaded for want of a file are written out, so the next start finds one.
+            if (_saveWhenExit && !File.Exists(SettingPath))
+                SaveSetting(null, null);
             Application.Current.Shutdown();
         }
 
@@ -490,7 +495,7 @@ namespace WASearchBar
         {
             if (!string.IsNullOrEmpty(hotkeyStr))
             {
-                HotkeyManager.Current.Remove(hotkeyStr);
+                HotkeyManager.Current.Remove(new HotkeyModel(hotkeyStr).ToString());
             }
         }
 

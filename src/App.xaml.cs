@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace WASearchBar
+{
+    public partial class App : Application
+    {
+    }
+}
