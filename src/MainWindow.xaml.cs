@@ -285,7 +285,8 @@ namespace WASearchBar
         {
             _setting.Top = Top;
             _setting.Left = Left;
-            _setting.SelectedId = _selectedSE.Id;
+            // With no engine selected, the file keeps its SelectedId.
+            _setting.SelectedId = _selectedSE?.Id ?? _setting.SelectedId;
             // The list is rebuilt from the shown items, so removals made with "×" are written to
             // the file.
             _setting.SearchEngines.Clear();
@@ -511,7 +512,7 @@ namespace WASearchBar
                     var key = tbInput.Text.Trim();
                     foreach (var t in _seItems)
                     {
-                        t.Filtered = t.Alias.Contains(key) || t.Name.Contains(key);
+                        t.Filtered = t.Alias?.Contains(key) == true || t.Name.Contains(key);
                     }
                     tbInput.Clear();
                     var _list = _seItems.Where(t => t.Filtered);
