@@ -185,14 +185,14 @@ namespace WASearchBar
             e.Handled = true;
             // sender is the red "×" Border, and its Parent chain is Grid, then Button. This cast
             // follows the item DataTemplate and breaks if that nesting changes.
-            var childBorder = (((sender as Border).Parent as Grid).Parent as Button);
+            var itemButton = ((sender as Border).Parent as Grid).Parent as Button;
             ThicknessAnimation ta = new ThicknessAnimation(new Thickness(5), new Thickness(5, -20, 5, 5), TimeSpan.FromSeconds(0.3));
             var ease = new CircleEase { EasingMode = EasingMode.EaseIn };
             ta.EasingFunction = ease;
-            childBorder.BeginAnimation(MarginProperty, ta);
+            itemButton.BeginAnimation(MarginProperty, ta);
             DoubleAnimation da = new DoubleAnimation(1, 0, TimeSpan.FromSeconds(0.3));
             da.EasingFunction = ease;
-            childBorder.BeginAnimation(OpacityProperty, da);
+            itemButton.BeginAnimation(OpacityProperty, da);
             // The 300 ms wait matches the 0.3 s slide and fade, so the item is removed only after
             // it has vanished. Removal goes through the Dispatcher because the bound collection
             // belongs to the UI thread.
@@ -515,14 +515,14 @@ namespace WASearchBar
                         t.Filtered = t.Alias?.Contains(key) == true || t.Name.Contains(key);
                     }
                     tbInput.Clear();
-                    var _list = _seItems.Where(t => t.Filtered);
+                    var list = _seItems.Where(t => t.Filtered);
                     // When nothing matches, the previous selection is kept even though it is now
                     // hidden.
-                    if (_list.Any())
+                    if (list.Any())
                     {
                         if (_selectedSE != null)
                             _selectedSE.IsSelected = false;
-                        _selectedSE = _list.First();
+                        _selectedSE = list.First();
                         _selectedSE.IsSelected = true;
                         tbSelectedSE.Text = _selectedSE.Name;
                     }
