@@ -474,8 +474,7 @@ namespace WASearchBar
 
         private void SetHotkey(string hotkeyStr, EventHandler<HotkeyEventArgs> action)
         {
-            var hotkey = new HotkeyModel(hotkeyStr);
-            SetHotkey(hotkey, action);
+            SetHotkey(new HotkeyModel(hotkeyStr), action);
         }
 
         private void SetHotkey(HotkeyModel hotkey, EventHandler<HotkeyEventArgs> action)
